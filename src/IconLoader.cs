@@ -289,7 +289,7 @@ namespace ico_zonga
             IntPtr res;
             string[] files = null;
             folder.EnumObjects(IntPtr.Zero, (int)contents, out res);
-            Shell32.IEnumIDList enumerator = (Shell32.IEnumIDList)System.Runtime.InteropServices.Marshal.GetTypedObjectForIUnknown(res, typeof(Shell32.IEnumIDList));
+            Shell32.IEnumIDList enumerator = (Shell32.IEnumIDList)System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(res);
             // Next returns 0 while items remain, so the loop stops at the end of the list or on
             // any error.
             while (enumerator.Next(1, pidl, out gotten) == 0)
@@ -308,7 +308,7 @@ namespace ico_zonga
 						Shell32.IExtractIconW extractIcon = null;
 						uint rgfReserved = 0;
 						if (folder.GetUIObjectOf(IntPtr.Zero, 1, pidl, Shell32.IID_IExtractIcon, ref rgfReserved, out res) == 0) {
-							extractIcon = (Shell32.IExtractIconW) System.Runtime.InteropServices.Marshal.GetTypedObjectForIUnknown(res, typeof(Shell32.IExtractIconW));
+							extractIcon = (Shell32.IExtractIconW) System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(res);
 							StringBuilder sb = new StringBuilder(260);
 							int iIndex = 0;
 							uint flags = 0;
