@@ -57,6 +57,9 @@ namespace ico_zonga
                 }
                 // The end form appears only in normal mode, and only after a clean loop and
                 // deinitialize.
+                // Under Mono, Application.Exit leaves a quit message queued that would end the
+                // end form's message loop at once; DoEvents takes it off first.
+                Application.DoEvents();
                 if(screenshot == false)Application.Run(new EndForm());
         }
     }

@@ -348,7 +348,8 @@ DWORD GetWindowThreadProcessId(void *hwnd, DWORD *processId)
 }
 
 /* The list view answers LVM_GETITEMCOUNT, LVM_GETITEMPOSITION and LVM_GETITEMTEXTW. Items
- * stand on a grid of CELL pixels, column by column from the top-left. */
+ * stand on a grid of CELL pixels, column by column from the top-left, each 32-pixel icon in the
+ * middle of its cell. */
 intptr_t SendMessage(void *hwnd, UINT message, uintptr_t wParam, intptr_t lParam)
 {
     int rows;
@@ -359,8 +360,8 @@ intptr_t SendMessage(void *hwnd, UINT message, uintptr_t wParam, intptr_t lParam
     {
         rows = display() ? DisplayHeight(dpy, DefaultScreen(dpy)) / CELL : 10;
         if (rows < 1) rows = 1;
-        ((POINT *)lParam)->x = (int)(wParam / rows) * CELL;
-        ((POINT *)lParam)->y = (int)(wParam % rows) * CELL;
+        ((POINT *)lParam)->x = (int)(wParam / rows) * CELL + (CELL - 32) / 2;
+        ((POINT *)lParam)->y = (int)(wParam % rows) * CELL + (CELL - 32) / 2;
         return 1;
     }
     if (message == 0x1073)
