@@ -55,11 +55,11 @@ namespace ico_zonga
                     MessageBox.Show(e.ToString() + "\r\n\r\n" + "The program will close now.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
-                // The end form appears only in normal mode, and only after a clean loop and
-                // deinitialize.
                 // Under Mono, Application.Exit leaves a quit message queued that would end the
                 // end form's message loop at once; DoEvents takes it off first.
                 Application.DoEvents();
+                // The end form appears only in normal mode, and only after a clean loop and
+                // deinitialize.
                 if(screenshot == false)Application.Run(new EndForm());
         }
     }
