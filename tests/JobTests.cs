@@ -215,6 +215,7 @@ namespace Tests
                 Game.keys[(int)Keys.Enter] = true;
                 GameThread.Frame(0.02f);
                 Directory.Delete(dat);
+                foreach (string file in Directory.GetFiles(folder, "* screensaver.*")) File.Delete(file);
                 answer.Dispose();
                 Assert.Equal(new[] { "Information", "Error" }, said);
             });
