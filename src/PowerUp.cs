@@ -30,8 +30,10 @@ namespace ico_zonga
         /// Seconds slow motion, shield and spread shot last once taken.
         /// </summary>
         private float durationMax = 10f;
+        /// <summary>
+        /// Half the drawn size, and the radius the ship must come within.
+        /// </summary>
         private float offset = 16f;
-        private float radius = 16f;
 
         private int[] textures;
         private float[] durations = new float[4];
@@ -84,7 +86,7 @@ namespace ico_zonga
                 data.lifetime += dif;
                 float a = Game.mouse.x - data.x;
                 float b = Game.mouse.y - data.y;
-                float c = Game.mouse.radius + radius;
+                float c = Game.mouse.radius + offset;
                 if (a * a + b * b < c * c)
                 {
                     active[(int)data.type] = true;
