@@ -122,13 +122,15 @@ namespace ico_zonga
             List<IconData> iconsHit = Game.mouse.DetectCollision(icons);
             foreach (IconData icon in iconsHit)
             {
-                // Without a shield, each overlapping icon costs a life. Several overlaps in one
-                // frame therefore cost several lives, though SetLevel restores the icons in
-                // between.
+                // Without a shield, an overlap costs one life, and the other hits of the frame
+                // are dropped: SetLevel has restored the icons, or the game is over.
                 if (powerup.active[1])
                     DestroyIcon(icon);
                 else
+                {
                     KillPlayer();
+                    break;
+                }
             }
             powerup.Update(dif);
             iconsHit = bullet.DetectCollisions(icons);

@@ -139,10 +139,13 @@ namespace ico_zonga
             IntPtr ptrSHELLDLL_DefView = IntPtr.Zero;
             IntPtr ptrSysListView32 = IntPtr.Zero;
             // The desktop list view is reached through the Program Manager window and its
-            // SHELLDLL_DefView child; if either lookup fails, the zero handle is passed down the
-            // chain.
+            // SHELLDLL_DefView child, or through the top-level WorkerW window that hosts that
+            // child instead; if every lookup fails, the zero handle is passed down the chain.
             ptrProgMan = User32.FindWindow(null, "Program Manager");
             ptrSHELLDLL_DefView = User32.FindWindowEx(ptrProgMan, IntPtr.Zero, "SHELLDLL_DefView", null);
+            IntPtr ptrWorkerW = IntPtr.Zero;
+            while (ptrSHELLDLL_DefView == IntPtr.Zero && (ptrWorkerW = User32.FindWindowEx(IntPtr.Zero, ptrWorkerW, "WorkerW", null)) != IntPtr.Zero)
+                ptrSHELLDLL_DefView = User32.FindWindowEx(ptrWorkerW, IntPtr.Zero, "SHELLDLL_DefView", null);
             ptrSysListView32 = User32.FindWindowEx(ptrSHELLDLL_DefView, IntPtr.Zero, "SysListView32", null);
             return ptrSysListView32;
         }
@@ -255,9 +258,10 @@ namespace ico_zonga
         {
             try
             {
-                // These are the SHGetFileInfo flags passed as a single value; the icon handle it
-                // returns is destroyed once it has been converted.
-                int flags = 0x2f00;
+                // These are the SHGetFileInfo flags passed as a single value, without the
+                // executable type (0x2000), which must stand alone; the icon handle it returns is
+                // destroyed once it has been converted.
+                int flags = 0x0f00;
 
                 Shell32.SHFILEINFO shfi = new Shell32.SHFILEINFO();
                 uint shfiSize = (uint)Marshal.SizeOf(shfi.GetType());

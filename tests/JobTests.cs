@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using ico_zonga;
@@ -51,6 +52,20 @@ namespace Tests
                 Assert.All(Game.icons, icon => Assert.Equal(icon.defX + 16, icon.x));
                 Assert.True(Game.form.Visible);
                 Assert.Same(Game.screenMenu, Game.screenCurrent);
+
+                // A desktop view hosted outside the Program Manager window is found all the same,
+                // and a desktop file's own icon is read when the shell folder gives none.
+                Environment.SetEnvironmentVariable("WIN32_DESKTOP_HOST", "WorkerW");
+                try
+                {
+                    Assert.Equal(4, IconLoader.LoadDesktopIcons().Length);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("WIN32_DESKTOP_HOST", null);
+                }
+                string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "alpha.txt");
+                Assert.NotNull(typeof(IconLoader).GetMethod("GetFileIcon", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { file }));
             });
         }
 
@@ -116,9 +131,13 @@ namespace Tests
                 Assert.Equal(icon.defY + 16f, icon.y, 0);
 
                 GameThread.Frame(3f);
+                // Two icons on the ship in the last life's frame end the game once.
                 game.lives = 0;
                 game.score = 1000000;
+                game.icons[1].x = icon.x;
+                game.icons[1].y = icon.y;
                 Touch(icon);
+                Assert.Equal(-1, game.lives);
                 Assert.Same(Game.screenMenu, Game.screenCurrent);
                 Assert.True(MenuProbe.ViewingHighscore);
             });

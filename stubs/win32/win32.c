@@ -306,6 +306,7 @@ static int to_utf16(const char *s, WCHAR *out, int max)
 #define PROGMAN ((void *)0x1001)
 #define DEFVIEW ((void *)0x1002)
 #define LISTVIEW ((void *)0x1003)
+#define WORKERW ((void *)0x1004)
 #define CELL 75
 
 typedef struct { int32_t x, y; } POINT;
@@ -333,18 +334,23 @@ void *FindWindow(const char *className, const char *title)
     return PROGMAN;
 }
 
+/* The desktop view stands in Program Manager, or in a top-level WorkerW window when the setting
+ * WIN32_DESKTOP_HOST is WorkerW, as Windows hosts it behind a wallpaper slideshow. */
 void *FindWindowEx(void *parent, void *after, const char *className, const char *title)
 {
+    const char *host = getenv("WIN32_DESKTOP_HOST");
+    void *defViewParent = host && !strcmp(host, "WorkerW") ? WORKERW : PROGMAN;
     if (!className || after) return NULL;
-    if (parent == PROGMAN && !strcmp(className, "SHELLDLL_DefView")) return DEFVIEW;
+    if (!parent && !strcmp(className, "WorkerW")) return WORKERW;
+    if (parent == defViewParent && !strcmp(className, "SHELLDLL_DefView")) return DEFVIEW;
     if (parent == DEFVIEW && !strcmp(className, "SysListView32")) return LISTVIEW;
     return NULL;
 }
 
 DWORD GetWindowThreadProcessId(void *hwnd, DWORD *processId)
 {
-    if (processId) *processId = getpid();
-    return 1;
+    if (processId) *processId = hwnd ? getpid() : 0;
+    return hwnd ? 1 : 0;
 }
 
 /* The list view answers LVM_GETITEMCOUNT, LVM_GETITEMPOSITION and LVM_GETITEMTEXTW. Items
@@ -549,13 +555,14 @@ static HRESULT Folder_GetUIObjectOf(Object *self, void *hwnd, UINT count, void *
     return S_OK;
 }
 
-/* The name comes as a string pointer that Mono's PtrToStringAuto reads, so as UTF-8. */
+/* The name comes as a string pointer that Mono's PtrToStringAuto reads, so as UTF-8, allocated
+ * for the caller to free with IMalloc. */
 static HRESULT Folder_GetDisplayNameOf(Object *self, void *pidl, DWORD flags, STRRET *name)
 {
     Item *item = item_of(pidl);
     if (!item) return E_FAIL;
     name->uType = 0;
-    name->pOleStr = item->label;
+    name->pOleStr = strdup(item->label);
     return S_OK;
 }
 static void *FolderVtbl[] = { QueryInterface, AddRef, Release, NotImplemented, Folder_EnumObjects, NotImplemented,
@@ -576,11 +583,13 @@ HRESULT SHGetDesktopFolder(Object **out)
 
 typedef struct { void *hIcon; } SHFILEINFO;
 #define SHGFI_ICON 0x100
+#define SHGFI_EXETYPE 0x2000
 
 intptr_t SHGetFileInfo(const char *path, DWORD attributes, SHFILEINFO *info, UINT size, UINT flags)
 {
     const char *name = strrchr(path, '/');
-    if (access(path, F_OK) != 0) return 0;
+    /* The executable type stands alone and no file here is an executable. */
+    if (access(path, F_OK) != 0 || (flags & SHGFI_EXETYPE)) return 0;
     info->hIcon = (flags & SHGFI_ICON) ? icon_for_name(name ? name + 1 : path) : NULL;
     return 1;
 }
