@@ -129,6 +129,7 @@ namespace ico_zonga
 		/// </summary>
 		public void Deinitialize()
 		{
+			Tao.OpenGl.Gl.glDeleteTextures(1, new int[] { texture });
 		}
 
 		/// <summary>

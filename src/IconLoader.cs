@@ -286,14 +286,15 @@ namespace ico_zonga
                 Shell32.SHCONTF.SHCONTF_NONFOLDERS |
                 Shell32.SHCONTF.SHCONTF_SHAREABLE | Shell32.SHCONTF.SHCONTF_STORAGE;
 
-            // The pidl array holds the single item returned by each Next call; its first slot is
-            // freed with malloc after the loop.
-            IntPtr[] pidl = { malloc.Alloc(4) };
+            // The pidl array holds the single item returned by each Next call; each item is freed
+            // with malloc at the end of its turn, and the slot after the loop.
+            IntPtr[] pidl = { IntPtr.Zero };
             uint gotten;
             IntPtr res;
             string[] files = null;
             folder.EnumObjects(IntPtr.Zero, (int)contents, out res);
             Shell32.IEnumIDList enumerator = (Shell32.IEnumIDList)System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(res);
+            Marshal.Release(res);
             // Next returns 0 while items remain, so the loop stops at the end of the list or on
             // any error.
             while (enumerator.Next(1, pidl, out gotten) == 0)
@@ -304,6 +305,7 @@ namespace ico_zonga
                 // The display name is matched against list view labels, so both must use the same
                 // in-folder name form.
                 string text = System.Runtime.InteropServices.Marshal.PtrToStringAuto(str.pStr);
+                malloc.Free(str.pStr);
 
                 foreach (IconData icon in icons)
                 {
@@ -313,6 +315,7 @@ namespace ico_zonga
 						uint rgfReserved = 0;
 						if (folder.GetUIObjectOf(IntPtr.Zero, 1, pidl, Shell32.IID_IExtractIcon, ref rgfReserved, out res) == 0) {
 							extractIcon = (Shell32.IExtractIconW) System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(res);
+							Marshal.Release(res);
 							StringBuilder sb = new StringBuilder(260);
 							int iIndex = 0;
 							uint flags = 0;
@@ -359,6 +362,7 @@ namespace ico_zonga
                                 try {
                                     bmp = GetFileIcon(file);
                                     icon.texture = Game.BitmapToTexture(bmp);
+                                    bmp.Dispose();
                                 } catch { }
                                 break;
                             }
@@ -366,6 +370,8 @@ namespace ico_zonga
                         break;
                     }
                 }
+                malloc.Free(pidl[0]);
+                pidl[0] = IntPtr.Zero;
             }
             malloc.Free(pidl[0]);
         }

@@ -71,12 +71,15 @@ namespace ico_zonga
                     User32.ICONINFO icInfo;
                     if (User32.GetIconInfo(hIcon, out icInfo) != 0)
                     {
+                        Gdi32.DeleteObject(icInfo.hbmColor);
+                        Gdi32.DeleteObject(icInfo.hbmMask);
                         Icon ic = Icon.FromHandle(hIcon);
                         Bitmap bmp = ic.ToBitmap();
                         User32.DestroyIcon(hIcon);
                         ic.Dispose();                       
                         return bmp;
                     }
+                    User32.DestroyIcon(hIcon);
                 }
             }
             x = 0;

@@ -16,25 +16,27 @@ namespace ico_zonga
                 // "/screensaver". Any other argument, or no argument, runs the normal game.
                 bool screenshot = (args.Length > 0 ? args[0] == "/screensaver" : false);
                 Game.screenSaverMode = screenshot;
-                // The splash form lives on its own thread and is closed from this one, so the
-                // cross-thread check is turned off.
+                // The splash form lives on its own thread and is closed from this one through
+                // Invoke, once it is shown; the cross-thread check is turned off as well.
                 Control.CheckForIllegalCrossThreadCalls = false;
                 Application.EnableVisualStyles();
                 try
                 {
                     FormSplash frm = null;
+                    ManualResetEvent splashShown = new ManualResetEvent(false);
                     if (screenshot == false)
                     {
                         frm = new FormSplash();
                         // The splash screen runs a message loop on a background thread, so it
                         // stays responsive during Game.Initialize and cannot keep the process
                         // alive.
-                        new Thread(new ThreadStart(delegate { frm.Show(); Application.Run(frm); })) { IsBackground = true }.Start();
+                        new Thread(new ThreadStart(delegate { frm.Show(); splashShown.Set(); Application.Run(frm); })) { IsBackground = true }.Start();
                     }
                     Game.Initialize();
                     if (frm != null)
                     {
-                        frm.Close();
+                        splashShown.WaitOne();
+                        frm.Invoke(new MethodInvoker(frm.Close));
                         frm = null;
                         // Focus returns to the game window after the splash screen is closed.
                         Game.form.Activate();
