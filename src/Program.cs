@@ -14,8 +14,8 @@ namespace ico_zonga
         {
                 // Screensaver mode is enabled only when the first argument is exactly
                 // "/screensaver". Any other argument, or no argument, runs the normal game.
-                bool screenshot = (args.Length > 0 ? args[0] == "/screensaver" : false);
-                Game.screenSaverMode = screenshot;
+                bool screenSaverMode = (args.Length > 0 ? args[0] == "/screensaver" : false);
+                Game.screenSaverMode = screenSaverMode;
                 // The splash form lives on its own thread and is closed from this one through
                 // Invoke, once it is shown; the cross-thread check is turned off as well.
                 Control.CheckForIllegalCrossThreadCalls = false;
@@ -24,7 +24,7 @@ namespace ico_zonga
                 {
                     FormSplash frm = null;
                     ManualResetEvent splashShown = new ManualResetEvent(false);
-                    if (screenshot == false)
+                    if (screenSaverMode == false)
                     {
                         frm = new FormSplash();
                         // The splash screen runs a message loop on a background thread, so it
@@ -62,7 +62,7 @@ namespace ico_zonga
                 Application.DoEvents();
                 // The end form appears only in normal mode, and only after a clean loop and
                 // deinitialize.
-                if(screenshot == false)Application.Run(new EndForm());
+                if(screenSaverMode == false)Application.Run(new EndForm());
         }
     }
 }
