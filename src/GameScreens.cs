@@ -66,13 +66,13 @@ namespace ico_zonga
 
         public override void Update(float dif)
         {
-            // Key 27 is Escape. It is cleared here so that holding it toggles the pause once
-            // instead of every frame.
-            if (Game.keys[27])
+            // Escape is cleared here so that holding it toggles the pause once instead of every
+            // frame.
+            if (Game.keys[(int)Keys.Escape])
             {
-                Game.keys[27] = false;
+                Game.keys[(int)Keys.Escape] = false;
 
-                if (pause == true)
+                if (pause)
                 {
                     // On resume, the ship is restored to where it stood before the menu took the
                     // pointer.
@@ -143,14 +143,14 @@ namespace ico_zonga
             if (icons.Count == 0) SetLevel(level + 1);
 
             bulletLastShot += dif;
-            if (Game.keys[32])
+            if (Game.keys[(int)Keys.Space])
             {
                 if (bulletLastShot > bulletRechargeTime)
                 {
                     FireWeapon();
                     bulletLastShot = 0f;
                 }
-                Game.keys[32] = false;
+                Game.keys[(int)Keys.Space] = false;
             }
             bullet.Update(dif);
             explosion.Update(dif);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Tao.OpenGl;
 using System.Drawing;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 using ico_zonga.Properties;
 
 namespace ico_zonga
@@ -113,10 +114,9 @@ namespace ico_zonga
         private void UpdateVector(float dif)
         {
             float speed = 0f;
-            // Keys 38 and 40 are Up and Down, and they thrust forward or backward along the
-            // current heading.
-            if (Game.keys[38]) speed = _speedIncrease * dif;
-            else if (Game.keys[40]) speed = -_speedIncrease * dif;
+            // Up and Down thrust forward or backward along the current heading.
+            if (Game.keys[(int)Keys.Up]) speed = _speedIncrease * dif;
+            else if (Game.keys[(int)Keys.Down]) speed = -_speedIncrease * dif;
             else
             {
                 // With no thrust, each axis decays toward zero. Because Math.Sign is still nonzero
@@ -138,13 +138,12 @@ namespace ico_zonga
 
         private void UpdateRotation(float dif)
         {
-            // Keys 37 and 39 are Left and Right, and they accelerate the turn rate up to about
-            // ±185 degrees per second.
-            if (Game.keys[37])
+            // Left and Right accelerate the turn rate up to about ±185 degrees per second.
+            if (Game.keys[(int)Keys.Left])
             {
                 if (_rotationDif > -_maxRotation) _rotationDif -= _rotationIncrease * dif;
             }
-            else if (Game.keys[39])
+            else if (Game.keys[(int)Keys.Right])
             {
                 if (_rotationDif < _maxRotation) _rotationDif += _rotationIncrease * dif;
             }
