@@ -113,18 +113,18 @@ namespace ico_zonga
             }
 
             // An extra life is consumed at once and capped at 5 lives.
-            if (powerup.active[3])
+            if (powerup.active[(int)PowerUp.PowerUpType.ExtraLife])
             {
                 if (lives < 5) lives++;
-                powerup.active[3] = false;
+                powerup.active[(int)PowerUp.PowerUpType.ExtraLife] = false;
             }
-            Game.mouse.drawShielded = powerup.active[1];
+            Game.mouse.drawShielded = powerup.active[(int)PowerUp.PowerUpType.Shield];
             List<IconData> iconsHit = Game.mouse.DetectCollision(icons);
             foreach (IconData icon in iconsHit)
             {
                 // Without a shield, an overlap costs one life, and the other hits of the frame
                 // are dropped: SetLevel has restored the icons, or the game is over.
-                if (powerup.active[1])
+                if (powerup.active[(int)PowerUp.PowerUpType.Shield])
                     DestroyIcon(icon);
                 else
                 {
@@ -155,7 +155,7 @@ namespace ico_zonga
             bullet.Update(dif);
             explosion.Update(dif);
             // Slow motion only slows the icons. The ship, bullets and explosions keep real time.
-            if (powerup.active[0]) dif /= 10f;
+            if (powerup.active[(int)PowerUp.PowerUpType.SlowMotion]) dif /= 10f;
             foreach (IconData icon in icons)
                 icon.Update(dif);
         }
@@ -208,7 +208,7 @@ namespace ico_zonga
         private void FireWeapon()
         {
             bullet.CreateBullet(Game.mouse.x, Game.mouse.y, Game.mouse.rotation);
-            if (powerup.active[2])
+            if (powerup.active[(int)PowerUp.PowerUpType.SpreadShot])
             {
                 // The spread shot adds 11 extra bullets at 30 degree steps, giving a full ring of
                 // 12.
