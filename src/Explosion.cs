@@ -19,7 +19,7 @@ namespace ico_zonga
         /// </summary>
         private float offsetMin = 17f;
         private float offsetIncrease = 65f;
-        private float offsetMaX = 50f;
+        private float offsetMax = 50f;
         private float opacityMin = 0f;
         /// <summary>
         /// Opacity rises at 0.48 per second, so it takes about 2.1 seconds to reach 1. That is
@@ -64,10 +64,10 @@ namespace ico_zonga
                     data.opacity += opacityIncrease * dif;
                     if (data.opacity > 1f) data.opacity = 1f;
                 }
-                if (data.offset < offsetMaX)
+                if (data.offset < offsetMax)
                 {
                     data.offset += offsetIncrease * dif;
-                    if (data.offset > offsetMaX) data.offset = offsetMaX;
+                    if (data.offset > offsetMax) data.offset = offsetMax;
                 }
             }
             if (explosionsToRemove.Count == 0) return;
