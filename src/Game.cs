@@ -148,7 +148,7 @@ namespace ico_zonga
 
             Kernel.SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, -1, -1);
 
-            int PixelFormat;
+            int pixelFormat;
 
             // The screensaver covers the whole primary screen. The game uses the working area so
             // the taskbar stays visible.
@@ -212,15 +212,15 @@ namespace ico_zonga
                 return false;
             }
 
-            PixelFormat = Gdi.ChoosePixelFormat(hDC, ref pfd);
-            if (PixelFormat == 0)
+            pixelFormat = Gdi.ChoosePixelFormat(hDC, ref pfd);
+            if (pixelFormat == 0)
             {
                 KillWindow();
                 MessageBox.Show("Can't Find A Suitable PixelFormat.", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
 
-            if (!Gdi.SetPixelFormat(hDC, PixelFormat, ref pfd))
+            if (!Gdi.SetPixelFormat(hDC, pixelFormat, ref pfd))
             {
                 KillWindow();
                 MessageBox.Show("Can't Set The PixelFormat.", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -357,13 +357,13 @@ namespace ico_zonga
             GC.Collect();
 
             // Measure Time
-            long time = 0;
+            long frequency = 0;
             bool ok = false;
             // A failed call or a zero frequency means the performance counter is unusable, so
             // timing falls back to GetTickCount.
-            if (Kernel.QueryPerformanceFrequency(out time) && time != 0)
+            if (Kernel.QueryPerformanceFrequency(out frequency) && frequency != 0)
             {
-                performanceFrequency = time;
+                performanceFrequency = frequency;
                 // QueryPerformanceCounterFast is treated as succeeding only when it returns 1.
                 ok = (Kernel.QueryPerformanceCounterFast(out Game.time) == 1);
             }
@@ -508,11 +508,11 @@ namespace ico_zonga
         // Sets Icon Restore Time To Current Time
         public static void RestoreIcons()
         {
-            int RestoreTime = (int)time;
+            int restoreTime = (int)time;
 
             for (int i = 0; i < icons.Length; i++)
             {
-                icons[i].Restore(RestoreTime);
+                icons[i].Restore(restoreTime);
             }
         }
 
