@@ -119,7 +119,7 @@ namespace ico_zonga
 		public void InitializeGraphics()
 		{
 			// texture
-			System.Drawing.Bitmap bitmap = global::ico_zonga.Properties.Resources.bullet1;
+			System.Drawing.Bitmap bitmap = Properties.Resources.bullet1;
 			texture = Game.BitmapToTexture(bitmap);
 			bitmap.Dispose();
 		}

@@ -197,9 +197,9 @@ namespace ico_zonga
 
 				// Half the working area width minus 250; the table starts that far left of the
 				// centre.
-				int screenWidth = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width / 2 -250;
+				int offsetX = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width / 2 -250;
 
-				topleftX = Game.width / 2 - screenWidth;
+				topleftX = Game.width / 2 - offsetX;
 				topleftY = Game.height / 2 - 150;
 			}
 			/// <summary>
@@ -210,13 +210,13 @@ namespace ico_zonga
 			{
 				XmlSerializer serializer = new XmlSerializer(typeof(List<HighscoreEntry>));
 
-				string folder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\icons highscore.xml";
-				if (File.Exists(folder))
+				string path = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\icons highscore.xml";
+				if (File.Exists(path))
 				{
 					FileStream stream = null;
 					try
 					{
-						stream = File.OpenRead(folder);
+						stream = File.OpenRead(path);
 						highscore = (List<HighscoreEntry>)serializer.Deserialize(stream);
 						stream.Close();
 						// The return skips the fallback below, which otherwise replaces the list.
@@ -246,14 +246,14 @@ namespace ico_zonga
 			{
 				XmlSerializer serializer = new XmlSerializer(typeof(List<HighscoreEntry>));
 
-				string folder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\icons highscore.xml";
+				string path = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\icons highscore.xml";
 
 				FileStream stream = null;
 				try
 				{
 					// FileMode.Create truncates an existing file, so the whole list is rewritten
 					// each time.
-					stream = new FileStream(folder, FileMode.Create, FileAccess.Write);
+					stream = new FileStream(path, FileMode.Create, FileAccess.Write);
 					serializer.Serialize(stream, highscore);
 					stream.Close();
 				}
@@ -329,7 +329,7 @@ namespace ico_zonga
 			}
 
 			/// <summary>
-			/// Check if a score need to be saved ont he highscore list
+			/// Check if a score need to be saved on the highscore list
 			/// </summary>
 			/// <param name="score">score to check</param>
 			/// <returns>true if it is a new highscore</returns>
@@ -460,7 +460,7 @@ namespace ico_zonga
 			Bitmap bitmap;
 
 			// background texture
-			bitmap = global::ico_zonga.Properties.Resources.button;
+			bitmap = Properties.Resources.button;
 			// One background texture shared by all four buttons and the highscore button.
 			int textureBackground = Game.BitmapToTexture(bitmap);
 			bitmap.Dispose();
@@ -471,7 +471,7 @@ namespace ico_zonga
 			// fully grown neighbours do not overlap.
 			buttonNew.y = midY - 105 - 40;
 			buttonNew.textureBack = textureBackground;
-			bitmap = global::ico_zonga.Properties.Resources.button_new;
+			bitmap = Properties.Resources.button_new;
 			buttonNew.textureText = Game.BitmapToTexture(bitmap);
 			bitmap.Dispose();
 
@@ -479,7 +479,7 @@ namespace ico_zonga
 			buttonHighscore.x = midX + 105 + 40;
 			buttonHighscore.y = midY;
 			buttonHighscore.textureBack = textureBackground;
-			bitmap = global::ico_zonga.Properties.Resources.button_highscore;
+			bitmap = Properties.Resources.button_highscore;
 			buttonHighscore.textureText = Game.BitmapToTexture(bitmap);
 			bitmap.Dispose();
 
@@ -487,7 +487,7 @@ namespace ico_zonga
 			buttonExit.x = midX;
 			buttonExit.y = midY + 105 + 40;
 			buttonExit.textureBack = textureBackground;
-			bitmap = global::ico_zonga.Properties.Resources.button_exit;
+			bitmap = Properties.Resources.button_exit;
 			buttonExit.textureText = Game.BitmapToTexture(bitmap);
 			bitmap.Dispose();
 
@@ -495,7 +495,7 @@ namespace ico_zonga
 			buttonScreensaver.x = midX - 105 - 40;
 			buttonScreensaver.y = midY;
 			buttonScreensaver.textureBack = textureBackground;
-			bitmap = global::ico_zonga.Properties.Resources.button_screensaver;
+			bitmap = Properties.Resources.button_screensaver;
 			buttonScreensaver.textureText = Game.BitmapToTexture(bitmap);
 			bitmap.Dispose();
 
@@ -621,7 +621,7 @@ namespace ico_zonga
 		}
 
 		/// <summary>
-		/// Check if a score need to be saved ont he highscore list
+		/// Check if a score need to be saved on the highscore list
 		/// </summary>
 		/// <param name="score">score to check</param>
 		/// <returns>true if it is a new highscore</returns>
