@@ -153,8 +153,7 @@ namespace ico_zonga
 		public unsafe static Bitmap IconToBitmap(IntPtr hIcon)
         {
 			User32.ICONINFO ii;
-			int ret = User32.GetIconInfo(hIcon, out ii);
-            if (ret == 0)
+            if (User32.GetIconInfo(hIcon, out ii) == 0)
                 return null;
 
 			Gdi32.BITMAP bitmap;
@@ -188,27 +187,27 @@ namespace ico_zonga
 			IntPtr colorBitmap = Gdi32.CreateDIBSection(IntPtr.Zero, ref bi, 0, (void*) &colorData, IntPtr.Zero, 0);
 			IntPtr maskBitmap = Gdi32.CreateDIBSection(IntPtr.Zero, ref bi, 0, (void*) &maskData, IntPtr.Zero, 0);
 
-			IntPtr colorSrcDC = Gdi32.CreateCompatibleDC(IntPtr.Zero);
-			IntPtr maskSrcDC = Gdi32.CreateCompatibleDC(IntPtr.Zero);
-			IntPtr colorSrc = Gdi32.SelectObject(colorSrcDC, colorBitmap);
-			IntPtr maskSrc = Gdi32.SelectObject(maskSrcDC, maskBitmap);
+			IntPtr colorDC = Gdi32.CreateCompatibleDC(IntPtr.Zero);
+			IntPtr maskDC = Gdi32.CreateCompatibleDC(IntPtr.Zero);
+			IntPtr oldColor = Gdi32.SelectObject(colorDC, colorBitmap);
+			IntPtr oldMask = Gdi32.SelectObject(maskDC, maskBitmap);
 			IntPtr srcColorDC = Gdi32.CreateCompatibleDC(IntPtr.Zero);
 			IntPtr srcMaskDC = Gdi32.CreateCompatibleDC(IntPtr.Zero);
-			IntPtr srcColor = Gdi32.SelectObject(srcColorDC, ii.hbmColor);
-			IntPtr srcMask = Gdi32.SelectObject(srcMaskDC, ii.hbmMask);
+			IntPtr oldSrcColor = Gdi32.SelectObject(srcColorDC, ii.hbmColor);
+			IntPtr oldSrcMask = Gdi32.SelectObject(srcMaskDC, ii.hbmMask);
 
 			const uint SRCCOPY = 0x00CC0020;
-			Gdi32.BitBlt(colorSrcDC, 0, 0, bitmap.bmWidth, bitmap.bmHeight, srcColorDC, 0, 0, SRCCOPY);
-			Gdi32.BitBlt(maskSrcDC, 0, 0, bitmap.bmWidth, bitmap.bmHeight, srcMaskDC, 0, 0, SRCCOPY);
+			Gdi32.BitBlt(colorDC, 0, 0, bitmap.bmWidth, bitmap.bmHeight, srcColorDC, 0, 0, SRCCOPY);
+			Gdi32.BitBlt(maskDC, 0, 0, bitmap.bmWidth, bitmap.bmHeight, srcMaskDC, 0, 0, SRCCOPY);
 
 			// The original bitmaps are selected back in before the DCs are deleted so that nothing
 			// stays selected in a deleted DC.
-			Gdi32.SelectObject(colorSrcDC, colorSrc);
-			Gdi32.SelectObject(maskSrcDC, maskSrc);
-			Gdi32.SelectObject(srcColorDC, srcColor);
-			Gdi32.SelectObject(srcMaskDC, srcMask);
-			Gdi32.DeleteDC(colorSrcDC);
-			Gdi32.DeleteDC(maskSrcDC);
+			Gdi32.SelectObject(colorDC, oldColor);
+			Gdi32.SelectObject(maskDC, oldMask);
+			Gdi32.SelectObject(srcColorDC, oldSrcColor);
+			Gdi32.SelectObject(srcMaskDC, oldSrcMask);
+			Gdi32.DeleteDC(colorDC);
+			Gdi32.DeleteDC(maskDC);
 			Gdi32.DeleteDC(srcColorDC);
 			Gdi32.DeleteDC(srcMaskDC);
 
@@ -216,11 +215,11 @@ namespace ico_zonga
 
 			// If every alpha byte is 0, the icon carries no alpha channel, and transparency is
 			// taken from the mask instead.
-			bool check = false;
+			bool hasAlpha = false;
 			byte* b = colorData;
 			for (int i = 0; i < count; ++i) {
 				if (*(b + 3) != 0) {
-					check = true;
+					hasAlpha = true;
 					break;
 				}
 				b += 4;
@@ -238,7 +237,7 @@ namespace ico_zonga
 				bmb[2] = *(colorData + 2);
 				// With no alpha, a mask byte of 0 means opaque (255) and any other value means
 				// transparent (0).
-				bmb[3] = check ? *(colorData + 3) : (*maskData == 0) ? (byte) 255 : (byte) 0;
+				bmb[3] = hasAlpha ? *(colorData + 3) : (*maskData == 0) ? (byte) 255 : (byte) 0;
 
 				colorData += 4;
 				maskData += 4;
@@ -261,11 +260,11 @@ namespace ico_zonga
                 // These are the SHGetFileInfo flags passed as a single value, without the
                 // executable type (0x2000), which must stand alone; the icon handle it returns is
                 // destroyed once it has been converted.
-                int flags = 0x0f00;
+                uint flags = 0x0f00;
 
                 Shell32.SHFILEINFO shfi = new Shell32.SHFILEINFO();
                 uint shfiSize = (uint)Marshal.SizeOf(shfi.GetType());
-                int ret = Shell32.SHGetFileInfo(fileName, 0, ref shfi, shfiSize, (uint)flags);
+                int ret = Shell32.SHGetFileInfo(fileName, 0, ref shfi, shfiSize, flags);
                 if (ret != 0 && shfi.hIcon != IntPtr.Zero)
                 {
                     Bitmap bmp = IconToBitmap(shfi.hIcon);
@@ -293,7 +292,7 @@ namespace ico_zonga
             IntPtr res;
             string[] files = null;
             folder.EnumObjects(IntPtr.Zero, (int)contents, out res);
-            Shell32.IEnumIDList enumerator = (Shell32.IEnumIDList)System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(res);
+            Shell32.IEnumIDList enumerator = (Shell32.IEnumIDList)Marshal.GetObjectForIUnknown(res);
             Marshal.Release(res);
             // Next returns 0 while items remain, so the loop stops at the end of the list or on
             // any error.
@@ -304,7 +303,7 @@ namespace ico_zonga
 
                 // The display name is matched against list view labels, so both must use the same
                 // in-folder name form.
-                string text = System.Runtime.InteropServices.Marshal.PtrToStringAuto(str.pStr);
+                string text = Marshal.PtrToStringAuto(str.pStr);
                 malloc.Free(str.pStr);
 
                 foreach (IconData icon in icons)
@@ -314,7 +313,7 @@ namespace ico_zonga
 						Shell32.IExtractIconW extractIcon = null;
 						uint rgfReserved = 0;
 						if (folder.GetUIObjectOf(IntPtr.Zero, 1, pidl, Shell32.IID_IExtractIcon, ref rgfReserved, out res) == 0) {
-							extractIcon = (Shell32.IExtractIconW) System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(res);
+							extractIcon = (Shell32.IExtractIconW) Marshal.GetObjectForIUnknown(res);
 							Marshal.Release(res);
 							StringBuilder sb = new StringBuilder(260);
 							int iIndex = 0;
